@@ -169,7 +169,7 @@ namespace ThemlerDiagnostics
                 var siteB = Directory.GetDirectories(hdFolder);
                 foreach (var site in siteB)
                 {
-                    if ((Path.GetFileName(site) ?? "").StartsWith("themler_"))
+                    if ((Path.GetFileName(site) ?? "").StartsWith("themler_") && baseUrl.EndsWith("/" + Path.GetFileName(site) + "/"))
                     {
                         _output.Info("Check url for " + site);
 
