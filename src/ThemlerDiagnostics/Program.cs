@@ -11,6 +11,12 @@ namespace ThemlerDiagnostics
         [STAThread]
         static void Main(string[] args)
         {
+            if (args.Length > 0 && args[0] == "--console")
+            {
+                new Diagnostics(new ConsoleUtility()).Run();
+                return;
+            }
+
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
