@@ -56,7 +56,7 @@ namespace ThemlerDiagnostics
         {
             //check for version files
             var dataFolder = Settings.GetThemlerPaths()["DATA_DIR"];
-            var versionFiles = System.IO.Directory.GetFiles(dataFolder, "*.ver");
+            var versionFiles = Directory.Exists(dataFolder) ? System.IO.Directory.GetFiles(dataFolder, "*.ver") : new string[0];
             if (versionFiles.Length > 0)
             {
                 _output.Info("Version files finded:");
@@ -166,7 +166,7 @@ namespace ThemlerDiagnostics
             foreach (string baseUrl in Settings.ThemlerBaseUrls)
             {
                 var hdFolder = Settings.GetThemlerPaths()["HD_DATA_DIR"];
-                var siteB = Directory.GetDirectories(hdFolder);
+                var siteB = Directory.Exists(hdFolder) ? Directory.GetDirectories(hdFolder) : new string[0];
                 foreach (var site in siteB)
                 {
                     if ((Path.GetFileName(site) ?? "").StartsWith("themler_") && baseUrl.EndsWith("/" + Path.GetFileName(site) + "/"))
@@ -354,7 +354,7 @@ namespace ThemlerDiagnostics
         private void AddStartupLogs()
         {
             var hdDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Themler\\hd_data";
-            string[] sites = Directory.GetDirectories(hdDataFolder);
+            string[] sites = Directory.Exists(hdDataFolder) ? Directory.GetDirectories(hdDataFolder) : new string[0];
             foreach (string site in sites)
             {
                 var startupLogsFolder = site + "\\startup\\_logs";

@@ -60,7 +60,7 @@ namespace ThemlerDiagnostics
 
 
                 // update DATA_DIR from registry
-                var dataDirRegKey = GetLocalMachineSoftwareRoot().GetValue("Themler\\DATA_DIR", null);
+                var dataDirRegKey = GetLocalMachineSoftwareRoot().OpenSubKey("Themler")?.GetValue("DATA_DIR", null);
                 if (dataDirRegKey != null) _cachedThemlerPaths["DATA_DIR"] = dataDirRegKey.ToString();
             }
 
@@ -121,7 +121,7 @@ namespace ThemlerDiagnostics
                 var urls = new List<string>();
 
                 var hdFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Themler\\hd_data";
-                var siteFolders = Directory.GetDirectories(hdFolder);
+                var siteFolders = Directory.Exists(hdFolder) ? Directory.GetDirectories(hdFolder) : new string[0];
                 foreach (var site in siteFolders)
                 {
                     if (!Path.HasExtension(site))

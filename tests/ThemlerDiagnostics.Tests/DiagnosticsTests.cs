@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Xunit;
 
 namespace ThemlerDiagnostics.Tests
@@ -181,17 +183,39 @@ namespace ThemlerDiagnostics.Tests
             }
         }
 
-        [Fact]
-        public void FilesCheck_ReportsAFolderOfDiagnosticsInfoMissing()
+        [Theory]
+        [InlineData("ProgramData/Themler/db_data", "ERROR:Can't find path C:\\ProgramData\\Themler\\db_data (DB_DATA_DIR)")]
+        [InlineData("ProgramData/Themler", "ERROR:Can't find path C:\\ProgramData\\Themler (DATA_DIR)")]
+        public void FilesCheck_ReportsAFolderOfDiagnosticsInfoMissing(string folder, string error)
         {
-            Directory.Move("ProgramData/Themler/db_data", "db_data");
+            Directory.Move(folder, "moved");
             try
             {
-                Assert.Contains("ERROR:Can't find path C:\\ProgramData\\Themler\\db_data (DB_DATA_DIR)", Lines(RunDiagnostics()));
+                Assert.Contains(error, Lines(RunDiagnostics()));
             }
             finally
             {
-                Directory.Move("db_data", "ProgramData/Themler/db_data");
+                Directory.Move("moved", folder);
+            }
+        }
+
+        [Fact]
+        public void Versions_AreLookedForInTheDataDirOfTheRegistry()
+        {
+            var cache = typeof(Settings).GetField("_cachedThemlerPaths", BindingFlags.NonPublic | BindingFlags.Static);
+            var keyName = Environment.Is64BitProcess ? @"Software\Wow6432Node\Themler" : @"Software\Themler";
+            Directory.CreateDirectory("data");
+            File.WriteAllText("data/moved.ver", "");
+            Registry.LocalMachine.CreateSubKey(keyName).SetValue("DATA_DIR", Path.GetFullPath("data"));
+            cache.SetValue(null, null);
+            try
+            {
+                Assert.Contains("INFO:   " + Path.GetFullPath("data/moved.ver"), Lines(RunDiagnostics()));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(keyName);
+                cache.SetValue(null, null);
             }
         }
 
