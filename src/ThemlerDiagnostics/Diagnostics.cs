@@ -74,8 +74,8 @@ namespace ThemlerDiagnostics
         private bool CheckServices()
         {
             var services = ServiceController.GetServices();
-            var apacheService = services.FirstOrDefault(s => s.ServiceName == "ThemlerApache");
-            var mysqlService = services.FirstOrDefault(s => s.ServiceName == "ThemlerMySql");
+            var apacheService = services.FirstOrDefault(s => s.ServiceName == Settings.THEMLER_APACHE_SERVICE_NAME);
+            var mysqlService = services.FirstOrDefault(s => s.ServiceName == Settings.THEMLER_MYSQL_SERVICE_NAME);
 
             if (apacheService == null)
             {
@@ -291,7 +291,7 @@ namespace ThemlerDiagnostics
             {
                 var drive = new DriveInfo(Settings.DataFolderDriveLetter);
                 var freeSpace = drive.AvailableFreeSpace;
-                if (freeSpace < 104857600)
+                if (freeSpace < Settings.CRITICAL_FREE_DISK_SPACE)
                 {
                     _output.Error("Low free disk space");
                     return false;
