@@ -166,8 +166,8 @@ namespace ThemlerDiagnostics
             foreach (string baseUrl in Settings.ThemlerBaseUrls)
             {
                 var hdFolder = Settings.GetThemlerPaths()["HD_DATA_DIR"];
-                var siteB = Directory.Exists(hdFolder) ? Directory.GetDirectories(hdFolder) : new string[0];
-                foreach (var site in siteB)
+                var sites = Directory.Exists(hdFolder) ? Directory.GetDirectories(hdFolder) : new string[0];
+                foreach (var site in sites)
                 {
                     if ((Path.GetFileName(site) ?? "").StartsWith("themler_") && baseUrl.EndsWith("/" + Path.GetFileName(site) + "/"))
                     {
@@ -239,16 +239,16 @@ namespace ThemlerDiagnostics
 
             string fileContent = File.ReadAllText(path);
 
-            var logsDirForRegexp = Settings.GetThemlerPaths()["DATA_DIR"].Replace("\\", "/");
-            var dataDirForRegexp = Settings.GetThemlerPaths()["DB_DATA_DIR"].Replace("\\", "/");
-            var logErrorInMyIni = new Regex("log-error\\s*=\\s*\\\"" + logsDirForRegexp + "/logs/mysql/error.log\\\"");
+            var dataDirForRegexp = Settings.GetThemlerPaths()["DATA_DIR"].Replace("\\", "/");
+            var dbDataDirForRegexp = Settings.GetThemlerPaths()["DB_DATA_DIR"].Replace("\\", "/");
+            var logErrorInMyIni = new Regex("log-error\\s*=\\s*\\\"" + dataDirForRegexp + "/logs/mysql/error.log\\\"");
             if (!logErrorInMyIni.IsMatch(fileContent))
             {
                 _output.Error("log-error in my.ini - incorrect");
                 return false;
             }
 
-            var datadirInMyIni = new Regex("datadir\\s*=\\s*\\\"" + dataDirForRegexp+ "\\\"");
+            var datadirInMyIni = new Regex("datadir\\s*=\\s*\\\"" + dbDataDirForRegexp+ "\\\"");
             if (!datadirInMyIni.IsMatch(fileContent))
             {
                 _output.Error("datadir in my.ini - incorrect");

@@ -35,8 +35,8 @@ namespace ThemlerDiagnostics
 
         private static RegistryKey GetLocalMachineSoftwareRoot()
         {
-            string valueName = 8 == IntPtr.Size ? @"Software\Wow6432Node" : "Software";
-            return Registry.LocalMachine.OpenSubKey(valueName);
+            string keyName = 8 == IntPtr.Size ? @"Software\Wow6432Node" : "Software";
+            return Registry.LocalMachine.OpenSubKey(keyName);
         }
 
 
@@ -60,8 +60,8 @@ namespace ThemlerDiagnostics
 
 
                 // update DATA_DIR from registry
-                var dataDirRegKey = GetLocalMachineSoftwareRoot().OpenSubKey("Themler")?.GetValue("DATA_DIR", null);
-                if (dataDirRegKey != null) _cachedThemlerPaths["DATA_DIR"] = dataDirRegKey.ToString();
+                var dataDirFromRegistry = GetLocalMachineSoftwareRoot().OpenSubKey("Themler")?.GetValue("DATA_DIR", null);
+                if (dataDirFromRegistry != null) _cachedThemlerPaths["DATA_DIR"] = dataDirFromRegistry.ToString();
             }
 
             return _cachedThemlerPaths;
