@@ -56,7 +56,7 @@ namespace ThemlerDiagnostics
         {
             //check for version files
             var dataFolder = Settings.GetThemlerPaths()["DATA_DIR"];
-            var versionFiles = Directory.Exists(dataFolder) ? System.IO.Directory.GetFiles(dataFolder, "*.ver") : new string[0];
+            var versionFiles = Directory.Exists(dataFolder) ? Directory.GetFiles(dataFolder, "*.ver") : new string[0];
             if (versionFiles.Length > 0)
             {
                 _output.Info("Version files finded:");
@@ -391,7 +391,7 @@ namespace ThemlerDiagnostics
                 _output.Raw("======== Content of chrome_debug.log ========");
                 _output.Whitespace();
                 _output.Whitespace();
-                _output.Raw(string.Join("\r\n", lines.ToArray()));
+                _output.Raw(string.Join("\r\n", lines));
                 _output.Whitespace();
                 _output.Raw("======== End of of chrome_debug.log ========");
                 _output.Whitespace();

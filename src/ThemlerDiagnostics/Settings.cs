@@ -128,9 +128,7 @@ namespace ThemlerDiagnostics
                     {
                         if ((Path.GetFileName(site) ?? "").StartsWith("themler_"))
                         {
-                            var url = Path.GetFileName(site);
-                            var urlOfSite = $"http://localhost:12080/{url}/";
-                            urls.Add(urlOfSite);
+                            urls.Add($"http://localhost:12080/{Path.GetFileName(site)}/");
                         }
                     }
                 }
